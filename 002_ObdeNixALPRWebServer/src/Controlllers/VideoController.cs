@@ -1,0 +1,39 @@
+using System.IO;
+using System.Net;
+using ObdeNix.ALPR.WebServer.Helpers;
+using ObdeNix.Common.Helpers;
+using ObdeNix.WebServer.Core.Base;
+using ObdeNix.WebServer.Core.Controlllers;
+
+namespace ObdeNix.ALPR.WebServer.Controlllers
+{
+    class VideoController : BaseController
+    {
+        private static VideoController _instance;
+
+        public FQHttpResponse Render(HttpListenerContext context)
+        {
+            var realRenderData = WebServerHelper.GetAbsoluteFilePath(context.Request.Url.AbsolutePath.Substring("/video/".Length));
+            if (!File.Exists(realRenderData))
+            {
+                return FQHttpResponse.BadRequest("video file name not found");
+            }
+
+            var lastModifyTime = File.GetLastWriteTimeUtc(realRenderData);
+
+            return FQHttpResponse.VideoMP4(realRenderData, lastModifyTime);
+        }
+
+        public static VideoController Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new VideoController();
+                }
+                return _instance;
+            }
+        }
+    }
+}
