@@ -238,6 +238,17 @@ namespace ObdeNix.WebServer.Core
                     context.Response.StatusDescription = response.StatusDesc == null ? response.StatusCode.ToString() : response.StatusDesc;
                     context.Response.ContentEncoding = Encoding.UTF8;
 
+                    if (response.LastModifier != null)
+                    {
+                        context.Response.AddHeader("Date", DateTime.Now.ToString("r"));
+                        context.Response.AddHeader("Last-Modified", response.LastModifier);
+                    }
+
+                    if (response.AcceptRanges != null)
+                    {
+                        context.Response.AddHeader("Accept-Ranges", response.AcceptRanges);
+                    }
+
                     if (response.Data != null && response.Data.Length > 0)
                     {
                         try
@@ -273,17 +284,6 @@ namespace ObdeNix.WebServer.Core
                         {
                             context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
                         }
-                    }
-
-                    if (response.LastModifier != null)
-                    {
-                        context.Response.AddHeader("Date", DateTime.Now.ToString("r"));
-                        context.Response.AddHeader("Last-Modified", response.LastModifier);
-                    }
-
-                    if (response.AcceptRanges != null)
-                    {
-                        context.Response.AddHeader("Accept-Ranges", response.AcceptRanges);
                     }
                 }
                 else

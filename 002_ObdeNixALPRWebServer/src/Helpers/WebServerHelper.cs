@@ -12,7 +12,7 @@ namespace ObdeNix.ALPR.WebServer.Helpers
         public const string RecordDataDirName = "records";
         public const string BookmarkDataDirName = "bookmarks";
         public static string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        private static string _noImgFileName = BaseDirectory + "WebServer.Images/no-img.jpg";
+        private static string _noImgFileName = Path.Combine(BaseDirectory, "WebServer.Images/no-img.jpg");
 
         public static Image LoadLocalImageFromRelativePath(string relativePath, out string fileName)
         {
