@@ -54,10 +54,7 @@ namespace ObdeNix.ALPR.WebServer.Tests
             var ftpDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(Path.Combine(ftpDir, "images"));
             File.Copy(StoreFile("images", "ftp.jpg"), Path.Combine(ftpDir, "images", "ftp.jpg"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = TestServer.FreePort();
             var ftpServer = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {port} -d {ftpDir}") { UseShellExecute = false });
             try
             {

@@ -24,12 +24,18 @@ namespace ObdeNix.ALPR.WebServer.Tests
 
         private static readonly HttpClient _client = new HttpClient();
 
-        private static int Start()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        private static int Start()
+        {
+            var port = FreePort();
             MyHttpServer.Instance.Start(port, (message, data) =>
             {
                 LastMessage = message;

@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Net;
 using Microsoft.Data.Sqlite;
 using ObdeNix.ALPR.Repository.Base;
 using ObdeNix.ALPR.Repository.Repositories;
+using ObdeNix.Common.Base;
 using Xunit;
 
 namespace ObdeNix.ALPR.WebServer.Tests
@@ -30,8 +32,8 @@ namespace ObdeNix.ALPR.WebServer.Tests
 
             var visits = TestServer.Send("GET", route).Text();
 
-            var rows = ObdeNix.Common.Base.JsonConvert2.DeserializeObject<VisitCustomer[]>(visits);
-            Assert.Equal(new[] { "C3", "E5", "B2" }, System.Array.ConvertAll(rows, row => row.PlateNumber));
+            var rows = JsonConvert2.DeserializeObject<VisitCustomer[]>(visits);
+            Assert.Equal(new[] { "C3", "E5", "B2" }, Array.ConvertAll(rows, row => row.PlateNumber));
             Assert.Equal("x_images/b.jpg", rows[2].ImagePath);
         }
 
