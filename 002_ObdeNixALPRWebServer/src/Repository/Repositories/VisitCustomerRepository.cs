@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using Microsoft.Data.Sqlite;
 using ObdeNix.ALPR.Repository.Base;
+using ObdeNix.Common.Helpers;
 
 namespace ObdeNix.ALPR.Repository.Repositories
 {
@@ -47,7 +48,7 @@ namespace ObdeNix.ALPR.Repository.Repositories
                         {
                             Id = reader.GetInt64(0),
                             PlateNumber = reader.IsDBNull(1) ? null : reader.GetString(1),
-                            VisitTime = DateTime.ParseExact(reader.GetString(2), TimeFormat, CultureInfo.InvariantCulture),
+                            VisitTime = Utils.ConvertStringToDateTime(reader.GetString(2)),
                             ImagePath = reader.IsDBNull(3) ? null : reader.GetString(3)
                         });
                     }
