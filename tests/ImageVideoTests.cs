@@ -5,6 +5,8 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Threading;
 using ObdeNix.ALPR.WebServer.Helpers;
@@ -104,6 +106,17 @@ namespace ObdeNix.ALPR.WebServer.Tests
             var missing = TestServer.Send("GET", "/video/x_records/none.mp4");
             Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
             Assert.Equal("video file name not found", missing.Text());
+
+            var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1:" + TestServer.Port + "/video/x_records/cam1.mp4");
+            request.Headers.Range = new RangeHeaderValue(100, 199);
+            var part = new HttpClient().SendAsync(request).Result;
+            Assert.Equal(HttpStatusCode.PartialContent, part.StatusCode);
+            Assert.Equal("bytes 100-199/40000", part.Content.Headers.ContentRange.ToString());
+            Assert.Equal(File.ReadAllBytes(fileName).Skip(100).Take(100), part.Content.ReadAsByteArrayAsync().Result);
+
+            var outside = Path.GetTempFileName();
+            Assert.Equal(HttpStatusCode.BadRequest, TestServer.Send("GET", "/video/x_" + outside).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, TestServer.Send("GET", "/video/ftp_" + outside).StatusCode);
         }
 
         [Fact]

@@ -2,7 +2,9 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
+using Newtonsoft.Json;
 using ObdeNix.ALPR.WebServer.Base;
 using Xunit;
 
@@ -13,13 +15,14 @@ namespace ObdeNix.ALPR.WebServer.Tests
         [Fact]
         public void PictureSentIsSavedAndHandedToHost()
         {
-            string base64;
+            byte[] jpeg;
             using (var bitmap = new Bitmap(30, 20))
             using (var ms = new MemoryStream())
             {
                 bitmap.Save(ms, ImageFormat.Jpeg);
-                base64 = Convert.ToBase64String(ms.ToArray());
+                jpeg = ms.ToArray();
             }
+            var base64 = Convert.ToBase64String(jpeg);
 
             var answer = TestServer.Send("POST", "/api/recognition", "{\"base64Data\":\"" + base64 + "\"}").Api();
 
@@ -30,6 +33,9 @@ namespace ObdeNix.ALPR.WebServer.Tests
             {
                 Assert.Equal(new Size(30, 20), saved.Size);
             }
+
+            var imgData = JsonConvert.SerializeObject(new { imgData = new string(jpeg.Select(b => (char)b).ToArray()) }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
+            Assert.True(TestServer.Send("POST", "/api/recognition", imgData).Api().Success);
         }
 
         [Fact]

@@ -46,6 +46,9 @@ namespace ObdeNix.ALPR.WebServer.Tests
             Assert.Equal("1", data["site"]);
             Assert.Equal("body", data["name"]);
             Assert.Equal(TestServer.LastData, (string)answer.Data);
+
+            TestServer.Send("POST", "/api/cameras", "{\"name\":\"utf8\"}", "application/json; charset=utf-8");
+            Assert.Equal("utf8", JsonConvert2.DeserializeObject<Dictionary<string, string>>(TestServer.LastData)["name"]);
         }
 
         [Fact]

@@ -48,13 +48,13 @@ namespace ObdeNix.ALPR.WebServer.Tests
         /// <summary>
         /// Send a request; POST always carries a body, json when given
         /// </summary>
-        public static HttpResponseMessage Send(string method, string pathAndQuery, string json = "")
+        public static HttpResponseMessage Send(string method, string pathAndQuery, string json = "", string contentType = "application/json")
         {
             var request = new HttpRequestMessage(new HttpMethod(method), "http://127.0.0.1:" + Port + pathAndQuery);
             if (method == "POST")
             {
                 request.Content = new StringContent(json);
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
             }
             return _client.SendAsync(request).Result;
         }

@@ -269,12 +269,24 @@ namespace ObdeNix.WebServer.Core
                         {
                             using (Stream stream = new FileStream(response.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
-                                context.Response.ContentLength64 = stream.Length;
+                                long start, end;
+                                if (ParseRange(response.AcceptRanges == "bytes" ? context.Request.Headers["Range"] : null, stream.Length, out start, out end))
+                                {
+                                    var status = start < stream.Length ? HttpStatusCode.PartialContent : HttpStatusCode.RequestedRangeNotSatisfiable;
+                                    context.Response.StatusCode = (int)status;
+                                    context.Response.StatusDescription = status.ToString();
+                                    context.Response.AddHeader("Content-Range", start < stream.Length ? $"bytes {start}-{end}/{stream.Length}" : "bytes */" + stream.Length);
+                                    start = Math.Min(start, stream.Length);
+                                    stream.Seek(start, SeekOrigin.Begin);
+                                }
+                                context.Response.ContentLength64 = end - start + 1;
                                 var buffer = new byte[16 * 1024];
                                 int read;
-                                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                                long left = end - start + 1;
+                                while (left > 0 && (read = stream.Read(buffer, 0, (int)Math.Min(buffer.Length, left))) > 0)
                                 {
                                     context.Response.OutputStream.Write(buffer, 0, read);
+                                    left -= read;
                                 }
                                 stream.Close();
                                 context.Response.OutputStream.Flush();
@@ -294,6 +306,41 @@ namespace ObdeNix.WebServer.Core
                 context.Response.Close();
             }
             catch { }
+        }
+
+        /// <summary>
+        /// Read one "bytes=start-end", "bytes=start-" or "bytes=-count" range; false (whole file) when there is none or it can't be read
+        /// </summary>
+        /// <param name="range"></param>
+        /// <param name="length"></param>
+        /// <param name="start"></param>
+        /// <param name="end"></param>
+        /// <returns></returns>
+        private static bool ParseRange(string range, long length, out long start, out long end)
+        {
+            start = 0;
+            end = length - 1;
+            var bounds = range != null && range.StartsWith("bytes=") && !range.Contains(",") ? range.Substring(6).Split('-') : null;
+            if (bounds == null || bounds.Length != 2)
+            {
+                return false;
+            }
+
+            long from, to;
+            var hasFrom = long.TryParse(bounds[0], out from);
+            var hasTo = long.TryParse(bounds[1], out to);
+            if (hasFrom && (hasTo ? to >= from : bounds[1].Trim() == ""))
+            {
+                start = from;
+                end = hasTo ? Math.Min(to, end) : end;
+                return true;
+            }
+            if (!hasFrom && bounds[0].Trim() == "" && hasTo)
+            {
+                start = Math.Max(0, length - to);
+                return true;
+            }
+            return false;
         }
 
         #endregion Handler request

@@ -20,7 +20,7 @@ namespace ObdeNix.WebServer.Core.Controlllers
 
                 if (!string.IsNullOrWhiteSpace(reqPostBody))
                 {
-                    if (context.Request.ContentType.ToLower() == "application/json")
+                    if (context.Request.ContentType?.Split(';')[0].Trim().ToLower() == "application/json")
                     {
                         requestData = JsonConvert2.DeserializeObject<Dictionary<string, string>>(reqPostBody);
                     }

@@ -44,7 +44,7 @@ namespace ObdeNix.ALPR.WebServer.Controlllers
             {
                 lock (_lockCS)
                 {
-                    byte[] imgByte = paramsInfo.ContainsKey("base64Data") ? Convert.FromBase64String(paramsInfo["base64Data"]) : Encoding.ASCII.GetBytes(paramsInfo["imgData"]);
+                    byte[] imgByte = paramsInfo.ContainsKey("base64Data") ? Convert.FromBase64String(paramsInfo["base64Data"]) : Encoding.GetEncoding("ISO-8859-1").GetBytes(paramsInfo["imgData"]);
 
                     using (MemoryStream ms = new MemoryStream(imgByte, 0, imgByte.Length))
                     {

@@ -13,7 +13,8 @@ namespace ObdeNix.ALPR.WebServer.Controlllers
 
         public FQHttpResponse Render(HttpListenerContext context)
         {
-            var realRenderData = WebServerHelper.GetAbsoluteFilePath(context.Request.Url.AbsolutePath.Substring("/video/".Length));
+            var relativePath = context.Request.Url.AbsolutePath.Substring("/video/".Length);
+            var realRenderData = relativePath.StartsWith("ftp_") ? null : WebServerHelper.GetAbsoluteFilePath(relativePath);
             if (!File.Exists(realRenderData))
             {
                 return FQHttpResponse.BadRequest("video file name not found");

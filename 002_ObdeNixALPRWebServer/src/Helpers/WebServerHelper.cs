@@ -96,10 +96,20 @@ namespace ObdeNix.ALPR.WebServer.Helpers
 
             if (fileRelativePath.StartsWith("_"))
             {
-                return Path.Combine(dirLetter.ToUpper() + ":" + Path.DirectorySeparatorChar, RootDataDirName, fileRelativePath.Substring(1));
+                return CombineInsideDir(Path.Combine(dirLetter.ToUpper() + ":" + Path.DirectorySeparatorChar, RootDataDirName), fileRelativePath.Substring(1));
             }
 
-            return Path.Combine(BaseDirectory, fileRelativePath);
+            return CombineInsideDir(BaseDirectory, fileRelativePath);
+        }
+
+        /// <summary>
+        /// Path of the file under the folder; null when the relative path leads out of the folder
+        /// </summary>
+        private static string CombineInsideDir(string dir, string relativePath)
+        {
+            var path = Path.Combine(dir, relativePath);
+            var dirFullPath = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(dirFullPath, StringComparison.Ordinal) ? path : null;
         }
 
         public static string GetShortLocalImagePath(string fullPath)
