@@ -279,10 +279,10 @@ namespace ObdeNix.WebServer.Core
                                     start = Math.Min(start, stream.Length);
                                     stream.Seek(start, SeekOrigin.Begin);
                                 }
-                                context.Response.ContentLength64 = end - start + 1;
+                                long left = end - start + 1;
+                                context.Response.ContentLength64 = left;
                                 var buffer = new byte[16 * 1024];
                                 int read;
-                                long left = end - start + 1;
                                 while (left > 0 && (read = stream.Read(buffer, 0, (int)Math.Min(buffer.Length, left))) > 0)
                                 {
                                     context.Response.OutputStream.Write(buffer, 0, read);
