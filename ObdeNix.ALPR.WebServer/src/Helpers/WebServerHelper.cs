@@ -117,7 +117,7 @@ namespace ObdeNix.ALPR.WebServer.Helpers
             if (string.IsNullOrEmpty(fullPath))
                 return fullPath;
 
-            string x = fullPath.Substring(0, 1).ToLower();
+            string dirLetter = fullPath.Substring(0, 1).ToLower();
             
             int i = fullPath.LastIndexOf("/images/");
             if (i == -1)
@@ -133,11 +133,11 @@ namespace ObdeNix.ALPR.WebServer.Helpers
             var shortPath = fullPath.Substring(i + 1);
             if (fullPath.StartsWith(BaseDirectory))
             {
-                shortPath = x + "_" + shortPath;
+                shortPath = dirLetter + "_" + shortPath;
             }
             else
             {
-                shortPath = x + "__" + shortPath;
+                shortPath = dirLetter + "__" + shortPath;
             }
 
             return shortPath.Replace("\\", "/");
@@ -156,7 +156,7 @@ namespace ObdeNix.ALPR.WebServer.Helpers
             if (string.IsNullOrEmpty(fullPath))
                 return fullPath;
 
-            string x = fullPath.Substring(0, 1).ToLower();
+            string dirLetter = fullPath.Substring(0, 1).ToLower();
 
             int i = fullPath.LastIndexOf("/records/");
             if (i == -1)
@@ -172,11 +172,11 @@ namespace ObdeNix.ALPR.WebServer.Helpers
             var shortPath = fullPath.Substring(i + 1);
             if (fullPath.StartsWith(BaseDirectory))
             {
-                shortPath = x + "_" + shortPath;
+                shortPath = dirLetter + "_" + shortPath;
             }
             else
             {
-                shortPath = x + "__" + shortPath;
+                shortPath = dirLetter + "__" + shortPath;
             }
 
             return shortPath.Replace("\\", "/");
