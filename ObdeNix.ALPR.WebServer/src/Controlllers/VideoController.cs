@@ -14,15 +14,15 @@ namespace ObdeNix.ALPR.WebServer.Controlllers
         public FQHttpResponse Render(HttpListenerContext context)
         {
             var relativePath = context.Request.Url.AbsolutePath.Substring("/video/".Length);
-            var realRenderData = relativePath.StartsWith("ftp_") ? null : WebServerHelper.GetAbsoluteFilePath(relativePath);
-            if (!File.Exists(realRenderData))
+            var videoFileName = relativePath.StartsWith("ftp_") ? null : WebServerHelper.GetAbsoluteFilePath(relativePath);
+            if (!File.Exists(videoFileName))
             {
                 return FQHttpResponse.BadRequest("video file name not found");
             }
 
-            var lastModifyTime = File.GetLastWriteTimeUtc(realRenderData);
+            var lastModifyTime = File.GetLastWriteTimeUtc(videoFileName);
 
-            return FQHttpResponse.VideoMP4(realRenderData, lastModifyTime);
+            return FQHttpResponse.VideoMP4(videoFileName, lastModifyTime);
         }
 
         public static VideoController Instance
