@@ -15,7 +15,7 @@ namespace ObdeNix.ALPR.WebServer.Controlllers
             var isDefault = false;
             if (context.Request.QueryString["default"] != null)
             {
-                var s = context.Request.QueryString["default"].ToString();
+                var s = context.Request.QueryString["default"];
                 isDefault = s == "1" || s.ToLower() == "true";
             }
 
